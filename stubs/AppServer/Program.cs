@@ -18,7 +18,7 @@ namespace AppServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
     class Service : IKFdReginWCF
     {
-        public static HashSet<string> Users;
+        static HashSet<string> Users;
         // Providers, each a named list of rows, shared by all sessions; every use holds its lock.
         static readonly Dictionary<string, List<object[]>> Providers = new Dictionary<string, List<object[]>>();
         string user;
@@ -159,8 +159,9 @@ namespace AppServer
             List<object[]> programs;
             lock (Providers)
             {
-                Providers.TryGetValue("PROGRAMAS", out programs);
-                pDataOUT = pArrPrograma.Select(code => (programs ?? new List<object[]>()).Where(row => Equals(row[0], code)).Select(row => row[1]).DefaultIfEmpty("").First()).ToArray();
+                if (!Providers.TryGetValue("PROGRAMAS", out programs))
+                    programs = new List<object[]>();
+                pDataOUT = pArrPrograma.Select(code => programs.Where(row => Equals(row[0], code)).Select(row => row[1]).DefaultIfEmpty("").First()).ToArray();
             }
         }
 

@@ -19,13 +19,6 @@ namespace KFdReginBD.Tests
             this.server = server;
         }
 
-        private KFdRegin Connected()
-        {
-            var regin = new KFdRegin();
-            regin.Set_Appserver("localhost", server.Port);
-            return regin;
-        }
-
         private static void Save(KFdRegin regin, string provider, params object[][] rows)
         {
             object owner = null;
@@ -35,7 +28,7 @@ namespace KFdReginBD.Tests
         [Fact] // jobs 1 and 2
         public void ConnectsAndLogsIn()
         {
-            using var regin = Connected();
+            using var regin = server.Connect(login: false);
             Assert.Equal(0, regin.ProgramLogin(new object[] { StandInServer.User, StandInServer.Password }, out object dataOut, out string error));
             Assert.Equal(new object[] { StandInServer.User }, dataOut);
             Assert.Equal("", error);
@@ -44,7 +37,7 @@ namespace KFdReginBD.Tests
         [Fact]
         public void RefusedLoginReturnsOneAndATransportFailureReturnsZero()
         {
-            using var regin = Connected();
+            using var regin = server.Connect(login: false);
             Assert.Equal(1, regin.ProgramLogin(new object[] { StandInServer.User, "mala" }, out _, out string error));
             Assert.Equal("Usuario o clave no validos", error);
 
@@ -194,7 +187,7 @@ namespace KFdReginBD.Tests
         [Fact] // job 12
         public void ServerFaultReachesTheCallerAsCOMException()
         {
-            using var regin = Connected();
+            using var regin = server.Connect(login: false);
             var e = Assert.Throws<COMException>(() => regin.GenerarRMT(new object[] { "RMT" }));
             Assert.Equal("Debe iniciar sesion antes de esta operacion", e.Message);
         }

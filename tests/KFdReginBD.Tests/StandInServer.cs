@@ -54,12 +54,13 @@ namespace KFdReginBD.Tests
             Start();
         }
 
-        /// <summary>A KFdRegin connected to the server as a COM client connects it, and logged in.</summary>
-        public KFdRegin Connect()
+        /// <summary>A KFdRegin connected to the server as a COM client connects it, and logged in unless told not to.</summary>
+        public KFdRegin Connect(bool login = true)
         {
             var regin = new KFdRegin();
             regin.Set_Appserver("localhost", Port);
-            Assert.Equal(0, regin.ProgramLogin(new object[] { User, Password }, out _, out _));
+            if (login)
+                Assert.Equal(0, regin.ProgramLogin(new object[] { User, Password }, out _, out _));
             return regin;
         }
 
