@@ -6,7 +6,7 @@ using KFdReginBD;
 
 var regin = new KFdRegin();
 regin.Set_Appserver(args[0], args[1]);
-int result = regin.ProgramLogin(new object[] { args[2], args[3] }, out object loginOut, out string error);
+int result = regin.ProgramLogin(new object[] { args[2], args[3] }, out _, out string error);
 Console.WriteLine("ProgramLogin: " + result + " " + error);
 if (result == 1)
     return;
