@@ -61,8 +61,9 @@ namespace KFdReginBD
         }
         
         /// <summary>
-        /// On a transport fault or a timeout, this reconnects, logs in again and retries once. A
-        /// failure during the retry is not caught and reaches the COM caller unwrapped.
+        /// On a transport fault, this reconnects, logs in again and retries once. A failure during
+        /// the retry is not caught and reaches the COM caller unwrapped. A timeout is reported with
+        /// the inactivity message.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {          
@@ -94,15 +95,10 @@ namespace KFdReginBD
                 else
                     return sDataOUT;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                object sDataOUT;
-                sDataOUT = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (sDataOUT == null)
-                    return DBNull.Value;
-                else
-                    return sDataOUT;                                
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(e.GetType().FullName + Message);
             }            
             catch (Exception e)
             {                
@@ -520,8 +516,9 @@ namespace KFdReginBD
         }
 
         /// <summary>
-        /// Like AS_ApplyUpdates, this reconnects and retries once. The SQL can therefore run twice
-        /// if the first attempt reached the server before the connection dropped.
+        /// Like AS_ApplyUpdates, this reconnects and retries once on a transport fault, and reports a
+        /// timeout. The SQL can therefore run twice if the first attempt reached the server before
+        /// the connection dropped.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {            
@@ -550,15 +547,10 @@ namespace KFdReginBD
                 pDataOUT = sDataOUT;
                 return xResult;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException e)
             {
-                InicializaServer();
-                var sDataIN = (object[])pDataIN;
-                object[] sDataOUT;
-                var xResult = com.EjecutarSQL(sDataIN, out sDataOUT, out pStError);
-
-                pDataOUT = sDataOUT;
-                return xResult;
+                // The server may already have run the SQL, so it is not sent again.
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

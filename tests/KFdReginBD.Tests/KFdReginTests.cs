@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace KFdReginBD.Tests
@@ -182,6 +183,25 @@ namespace KFdReginBD.Tests
             for (var attempt = 0; attempt < 2; attempt++)
                 Assert.Contains(Inactivity, Assert.Throws<COMException>(() => generic.Generic(new object[] { "x" }, out _)).Message);
             generic.Dispose();
+        }
+
+        [Fact] // job 11: a write that timed out may have been applied, so it is not sent again
+        public void TimedOutWriteIsReportedNotSentAgain()
+        {
+            using KFdRegin updates = server.Connect(), sql = server.Connect();
+            server.Hold();
+            try
+            {
+                object owner = null;
+                var update = Task.Run(() => Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("DEVOLUCIONES", new object[] { new object[] { "D1" } }, 0, out _, ref owner)));
+                var statement = Task.Run(() => Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "DELETE FROM T" }, out _, out _)));
+                Assert.Contains(Inactivity, update.Result.Message);
+                Assert.Contains(Inactivity, statement.Result.Message);
+            }
+            finally
+            {
+                server.Restart();
+            }
         }
 
         [Fact] // job 12

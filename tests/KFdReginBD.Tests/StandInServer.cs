@@ -54,6 +54,12 @@ namespace KFdReginBD.Tests
             Start();
         }
 
+        /// <summary>Holds the server process where it stands, so that calls to it time out, until Restart.</summary>
+        public void Hold()
+        {
+            Process.Start("kill", new[] { "-STOP", process.Id.ToString() }).WaitForExit();
+        }
+
         /// <summary>A KFdRegin connected to the server as a COM client connects it, and logged in unless told not to.</summary>
         public KFdRegin Connect(bool login = true)
         {
