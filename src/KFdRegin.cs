@@ -19,7 +19,7 @@ namespace KFdReginBD
         
         /// <summary>
         /// Session channel to the server. It is replaced on each reconnect, and the old instance is
-        /// dropped without being closed.
+        /// aborted.
         /// </summary>
         private ServiceReference.IKFdReginWCF com;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";                
@@ -566,6 +566,8 @@ namespace KFdReginBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKFdReginWCF>(valueA, valueB).Channel;            
         }
 

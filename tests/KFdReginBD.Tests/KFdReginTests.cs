@@ -42,8 +42,9 @@ namespace KFdReginBD.Tests
             Assert.Equal(1, regin.ProgramLogin(new object[] { StandInServer.User, "mala" }, out _, out string error));
             Assert.Equal("Usuario o clave no validos", error);
 
-            regin.Set_Appserver("localhost", StandInServer.FreePort());
-            Assert.Equal(0, regin.ProgramLogin(new object[] { StandInServer.User, StandInServer.Password }, out object dataOut, out error));
+            using var unreachable = new KFdRegin();
+            unreachable.Set_Appserver("localhost", StandInServer.FreePort());
+            Assert.Equal(0, unreachable.ProgramLogin(new object[] { StandInServer.User, StandInServer.Password }, out object dataOut, out error));
             Assert.Equal(0, dataOut);
             Assert.Contains("Could not connect", error);
         }
