@@ -193,8 +193,7 @@ namespace KFdReginBD.Tests
             server.Hold();
             try
             {
-                object owner = null;
-                var update = Task.Run(() => Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("DEVOLUCIONES", new object[] { new object[] { "D1" } }, 0, out _, ref owner)));
+                var update = Task.Run(() => Assert.Throws<COMException>(() => Save(updates, "DEVOLUCIONES", new object[] { "D1" })));
                 var statement = Task.Run(() => Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "DELETE FROM T" }, out _, out _)));
                 Assert.Contains(Inactivity, update.Result.Message);
                 Assert.Contains(Inactivity, statement.Result.Message);
