@@ -34,8 +34,8 @@ namespace KFdReginBD
         /// Address arguments from the last Set_Appserver call, kept so that a reconnect goes to the
         /// same server.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_server;
+        string g_port;
 
         public KFdRegin()
         {            
@@ -52,7 +52,7 @@ namespace KFdReginBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_server, g_port);
             // Only 1 counts as failure here. Any other code lets the retry go ahead.
             if(ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
@@ -562,13 +562,13 @@ namespace KFdReginBD
         /// Must be called before any other member. The two values are passed unchanged to
         /// ServiceWrapper to create the channel, and they are also kept for reconnects.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string server, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_server = server;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKFdReginWCF>(valueA, valueB).Channel;            
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKFdReginWCF>(server, port).Channel;            
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
