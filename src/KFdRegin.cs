@@ -70,7 +70,7 @@ namespace KFdReginBD
             try
             {
                 object sDataOUT;
-                sDataOUT = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                sDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result becomes DBNull so that the COM caller receives a VT_NULL variant
                 // rather than an empty one.
                 if(sDataOUT==null)
@@ -89,7 +89,7 @@ namespace KFdReginBD
             {
                 InicializaServer();
                 object sDataOUT;
-                sDataOUT = (object)com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                sDataOUT = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (sDataOUT == null)
                     return DBNull.Value;
                 else
@@ -128,7 +128,7 @@ namespace KFdReginBD
             }
             try
             {               
-                sDataOUT = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref sParams, ref OwnerData);
+                sDataOUT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref sParams, ref OwnerData);
                 // Params is cleared after the call, so server-side changes to sParams are not
                 // passed back to the caller.
                 Params="";
@@ -141,14 +141,14 @@ namespace KFdReginBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();                               
-                sDataOUT = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref sParams, ref OwnerData);
+                sDataOUT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref sParams, ref OwnerData);
                 Params = "";
                 return sDataOUT;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();                               
-                sDataOUT = (object)com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref sParams, ref OwnerData);
+                sDataOUT = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref sParams, ref OwnerData);
                 Params = "";
                 return sDataOUT;                 
             }                                           
@@ -315,9 +315,8 @@ namespace KFdReginBD
                
                 // A non-array argument throws InvalidCastException, which is raised as a
                 // COMException without the type name.
-                var sDataIN = (object[])p_data_in;
                 object[] sDataOUT;
-                var xResult = com.ProgramLogin(sDataIN, out sDataOUT, out p_txtError);
+                var xResult = com.ProgramLogin((object[])p_data_in, out sDataOUT, out p_txtError);
 
                 p_data_out = sDataOUT;
                 return xResult;                                
@@ -391,8 +390,7 @@ namespace KFdReginBD
         {           
             try
             {                
-                var xResult = com.BuscarFechaServidor();                
-                return xResult;                                
+                return com.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -440,9 +438,8 @@ namespace KFdReginBD
         {            
             try
             {
-            var pDataIN = (object[])pArrPrograma;
             object[] sDataOUT;
-            com.BuscarPathProgramaArreglo(pDataIN, pStParams, pStTipUsua, pStCodUsua, out sDataOUT);
+            com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out sDataOUT);
                                 
             pDataOUT = sDataOUT;
             }
@@ -468,9 +465,7 @@ namespace KFdReginBD
         {            
             try
             {
-            var pData = (object[])pDataIN;
-            var xResult = com.GenerarRMT(pData);                               
-            return xResult;                                              
+            return com.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -494,8 +489,7 @@ namespace KFdReginBD
         {
             try
             {
-            var pData = (object[])pDataIN;
-            com.AsignaEmpresa(pData);                
+            com.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -524,9 +518,8 @@ namespace KFdReginBD
         {            
             try
             {
-            var sDataIN = (object[])pDataIN;
             object[] sDataOUT;
-            var xResult = com.EjecutarSQL(sDataIN, out sDataOUT, out pStError);
+            var xResult = com.EjecutarSQL((object[])pDataIN, out sDataOUT, out pStError);
                 
             pDataOUT = sDataOUT;                
             return xResult;
@@ -538,11 +531,8 @@ namespace KFdReginBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                // The cast is repeated because the variable from the try block is out of scope
-                // here.
-                var sDataIN = (object[])pDataIN;
                 object[] sDataOUT;
-                var xResult = com.EjecutarSQL(sDataIN, out sDataOUT, out pStError);
+                var xResult = com.EjecutarSQL((object[])pDataIN, out sDataOUT, out pStError);
 
                 pDataOUT = sDataOUT;
                 return xResult;
