@@ -7,8 +7,7 @@ using Xunit;
 namespace KFdReginBD.Tests
 {
     /// <summary>
-    /// Drives KFdRegin as a COM client does, against the stand-in application server. The jobs
-    /// are those of shared/jobs.md.
+    /// Drives KFdRegin as a COM client does, against the stand-in application server.
     /// </summary>
     public class KFdReginTests : IClassFixture<StandInServer>
     {
@@ -26,7 +25,7 @@ namespace KFdReginBD.Tests
             regin.AS_ApplyUpdates(provider, rows.Cast<object>().ToArray(), 0, out _, ref owner);
         }
 
-        [Fact] // jobs 1 and 2
+        [Fact]
         public void ConnectsAndLogsIn()
         {
             using var regin = server.Connect(login: false);
@@ -49,7 +48,7 @@ namespace KFdReginBD.Tests
             Assert.Contains("Could not connect", error);
         }
 
-        [Fact] // job 3
+        [Fact]
         public void DataAccessMembersSaveReadAndRemoveRows()
         {
             using var regin = server.Connect();
@@ -106,7 +105,7 @@ namespace KFdReginBD.Tests
             Assert.Throws<InvalidCastException>(() => regin.AS_DataRequest("CIUDADES", "dato"));
         }
 
-        [Fact] // jobs 4 and 9
+        [Fact]
         public void GenericSendsValuesAndAsignaEmpresaSetsTheCompany()
         {
             using var regin = server.Connect();
@@ -118,14 +117,14 @@ namespace KFdReginBD.Tests
             Assert.Equal(new object[] { StandInServer.User, "EMP01", "uno", 2 }, values);
         }
 
-        [Fact] // job 5
+        [Fact]
         public void BuscarFechaServidorReturnsTheServersDate()
         {
             using var regin = server.Connect();
             Assert.InRange(regin.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
         }
 
-        [Fact] // job 6
+        [Fact]
         public void ActualizarSalidasRecordsTheExit()
         {
             using var regin = server.Connect();
@@ -134,7 +133,7 @@ namespace KFdReginBD.Tests
             Assert.Equal(new object[] { new object[] { "PRG01", StandInServer.User } }, regin.AS_GetRecords("SALIDAS", -1, out _, 0, null, ref parameters, ref owner));
         }
 
-        [Fact] // job 7
+        [Fact]
         public void BuscarPathProgramaArregloFindsEachProgramsPath()
         {
             using var regin = server.Connect();
@@ -143,7 +142,7 @@ namespace KFdReginBD.Tests
             Assert.Equal(new object[] { "/programas/prg01", "" }, paths);
         }
 
-        [Fact] // job 8
+        [Fact]
         public void GenerarRMTAddsAnRmt()
         {
             using var regin = server.Connect();
@@ -151,7 +150,7 @@ namespace KFdReginBD.Tests
             Assert.Equal(first + 1, regin.GenerarRMT(new object[] { "RMT", 2 }));
         }
 
-        [Fact] // job 10
+        [Fact]
         public void EjecutarSQLReturnsTheResultAndError()
         {
             using var regin = server.Connect();
@@ -160,7 +159,7 @@ namespace KFdReginBD.Tests
             Assert.Equal("", error);
         }
 
-        [Fact] // jobs 1, 2 and 11: the address and the login input are kept for the reconnect
+        [Fact] // the address and the login input are kept for the reconnect
         public void DroppedSessionIsRecoveredOnlyWhereTheCodeSays()
         {
             using KFdRegin sql = server.Connect(), records = server.Connect(), refused = server.Connect();
@@ -186,7 +185,7 @@ namespace KFdReginBD.Tests
             generic.Dispose();
         }
 
-        [Fact] // job 11: a write that timed out may have been applied, so it is not sent again
+        [Fact] // a write that timed out may have been applied, so it is not sent again
         public void TimedOutWriteIsReportedNotSentAgain()
         {
             using KFdRegin updates = server.Connect(), sql = server.Connect();
@@ -204,7 +203,7 @@ namespace KFdReginBD.Tests
             }
         }
 
-        [Fact] // job 12
+        [Fact]
         public void ServerFaultReachesTheCallerAsCOMException()
         {
             using var regin = server.Connect(login: false);
@@ -212,7 +211,7 @@ namespace KFdReginBD.Tests
             Assert.Equal("Debe iniciar sesion antes de esta operacion", e.Message);
         }
 
-        [Fact] // job 13
+        [Fact]
         public void DisposeClosesTheChannel()
         {
             var regin = server.Connect();
